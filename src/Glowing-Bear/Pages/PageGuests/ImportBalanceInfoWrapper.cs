@@ -1,0 +1,25 @@
+using jalneLio.Domain.BO;
+
+namespace jalneLio.Domain.Data.Guests
+{
+   public class ImportBalanceInfoWrapper : ImportWrapper
+   {
+      public ImportBalanceInfo ImportBalanceInfo { get; }
+
+      private ImportBalanceInfoWrapper(ImportBalanceInfo balanceInfo, string sourceRow)
+      {
+         ImportBalanceInfo = balanceInfo;
+         SourceRow = sourceRow;
+         IsIncorrect = false;
+      }
+
+      public ImportBalanceInfoWrapper(SpecificLoginInfo specificLoginInfo, decimal? balance, decimal? delta, string sourceRaw, string phone)
+         : this(new ImportBalanceInfo(specificLoginInfo, balance, delta, phone), sourceRaw)
+      {
+      }
+
+      public ImportBalanceInfoWrapper(string errorMessage, string sourceRow, long rowNumber) : base(errorMessage, sourceRow, rowNumber)
+      {
+      }
+   }
+}
