@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using jalneLio.Common;
 using jalneLio.Common.Logging;
-using Brarovo.Framework.Common;
+using Resto.Framework.Common;
 
 namespace jalneLio.Domain.DALV2
 {

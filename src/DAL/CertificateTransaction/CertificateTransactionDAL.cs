@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using jalneLio.Common.Domain.DAL;
-using jalneLio.Domain.BO.Certificate;
 using jalneLio.Domain.BO.CertificateTransaction;
 using jalneLio.Domain.DAL;
 

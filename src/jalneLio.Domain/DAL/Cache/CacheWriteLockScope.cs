@@ -12,7 +12,7 @@ using jalneLio.Domain.DAL;
 using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.Transform;
-using Brarovo.Framework.Common;
+using Resto.Framework.Common;
 
 namespace jalneLio.Domain.DALV2
 {

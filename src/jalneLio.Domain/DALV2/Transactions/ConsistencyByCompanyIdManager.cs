@@ -96,7 +96,7 @@ namespace jalneLio.Domain.DALV2
 			} );
 		}
 
-		public void RefreshValue( short key, Guid id ) => EntitiesToUpdate.Add( ( key, id ) );
+		public void RefreshValue( short key, Guid id ) => GetContextByKey( key ).Add( new List<Guid> { id } );
 		public override void RefreshValue( Guid key ) { }
 
 		protected override void AfterCommit( ISession session, string transactionName )

@@ -1,0 +1,7 @@
+namespace jalneLio.Common.Domain.BO.DB
+{
+	public interface ILogicallyDeletableReadonly
+	{
+		bool IsDeleted { get; }
+	}
+}

@@ -1,0 +1,9 @@
+using NHibernate;
+
+namespace jalneLio.Common.Domain.DAL
+{
+	public interface ISessionManager
+	{
+		ISession OpenSession();
+	}
+}

@@ -1,0 +1,9 @@
+namespace jalneLio.Common.Logging
+{
+	public interface ILog
+	{
+		void Debug(string message);
+
+		void Debug(string messageTemplate, params object[] args);
+	}
+}

@@ -1,0 +1,9 @@
+namespace jalneLio.Service.Contracts.Front.Data.Guests
+{
+	/// <summary>
+	/// Гость из строки импорта.
+	/// </summary>
+	public class JalneLioImportGuestInfo
+	{
+	}
+}
