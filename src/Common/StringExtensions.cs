@@ -17,21 +17,12 @@ namespace jalneLio.Common
 			return json.FromJsonOrDefault(default(T));
 		}
 
+		/// <summary>
+		/// Значение из JSON или <paramref name="defaultValue"/>, если JSON нет; неверный JSON - ошибка, как у <see cref="FromJson{T}"/>.
+		/// </summary>
 		public static T FromJsonOrDefault<T>(this string json, T defaultValue)
 		{
-			if (string.IsNullOrEmpty(json))
-			{
-				return defaultValue;
-			}
-
-			try
-			{
-				return JsonConvert.DeserializeObject<T>(json);
-			}
-			catch (JsonException)
-			{
-				return defaultValue;
-			}
+			return string.IsNullOrEmpty(json) ? defaultValue : json.FromJson<T>();
 		}
 
 		public static IEnumerable<string> SplitSafe(this string value, char separator)

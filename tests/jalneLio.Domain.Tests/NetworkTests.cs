@@ -21,5 +21,17 @@ namespace jalneLio.Domain.Tests
 			Assert.Null(DALs.Network.TryGetByCompanyId(9));
 			Assert.Throws<InvalidOperationException>(() => DALs.Network.GetByName("West"));
 		}
+
+		[Fact]
+		public void GuestRedirectionsAreFoundByOrganizationId()
+		{
+			var organizationId = Guid.NewGuid();
+			var first = new MergedOrganizationGuestRedirection { Id = Guid.NewGuid(), OrganizationId = organizationId };
+			var second = new MergedOrganizationGuestRedirection { Id = Guid.NewGuid(), OrganizationId = organizationId };
+			Save(first, second, new MergedOrganizationGuestRedirection { Id = Guid.NewGuid(), OrganizationId = Guid.NewGuid() });
+
+			Assert.Equal(new[] { first.Id, second.Id }, DALs.MergedOrganizationGuestRedirection.GetAllIdsByOrganizationId(organizationId));
+			Assert.Empty(DALs.MergedOrganizationGuestRedirection.GetAllByOrganizationId(Guid.NewGuid()));
+		}
 	}
 }

@@ -4,6 +4,8 @@ using System.Collections.Specialized;
 
 using jalneLio.Common;
 
+using Newtonsoft.Json;
+
 namespace jalneLio.Domain.DALV2
 {
 	/// <summary>
@@ -30,20 +32,33 @@ namespace jalneLio.Domain.DALV2
 				Settings[pair.Key] = pair.Value;
 
 			foreach (var name in companyIdListNames)
-			{
-				var companyIds = new HashSet<short>();
-				foreach (var companyId in Settings[name].FromJsonOrDefault<string>().SplitSafe(';'))
-				{
-					if (short.TryParse(companyId, out var id))
-						companyIds.Add(id);
-				}
-				companyIdLists[name] = companyIds;
-			}
+				companyIdLists[name] = ParseCompanyIds(Settings[name]);
 		}
 
 		public bool IsCompanyIdInList(string name, short companyId)
 		{
 			return companyIdLists.TryGetValue(name, out var companyIds) && companyIds.Contains(companyId);
+		}
+
+		/// <summary>
+		/// Разбирает список компаний; неверный JSON дает пустой список.
+		/// </summary>
+		private static HashSet<short> ParseCompanyIds(string json)
+		{
+			var companyIds = new HashSet<short>();
+			try
+			{
+				foreach (var companyId in json.FromJsonOrDefault<string>().SplitSafe(';'))
+				{
+					if (short.TryParse(companyId, out var id))
+						companyIds.Add(id);
+				}
+			}
+			catch (JsonException)
+			{
+				companyIds.Clear();
+			}
+			return companyIds;
 		}
 	}
 }
