@@ -37,6 +37,7 @@ namespace jalneLio.Domain.Tests
 			});
 			var mapper = new ModelMapper();
 			mapper.AddMappings(typeof(Network).Assembly.GetExportedTypes());
+			mapper.AddMappings(typeof(TestDatabase).Assembly.GetExportedTypes());
 			configuration.AddMapping(mapper.CompileMappingForAllExplicitlyAddedEntities());
 			SessionManager = new HibernateSessionManager(configuration);
 			DALs.Initialize(SessionManager);
