@@ -73,6 +73,7 @@ namespace jalneLio.Domain.Tests
 			Assert.Equal(2, dal.GetByCompanyIdAsDictionary(1, true).Count);
 			Assert.Empty(dal.GetByCompanyId(2, false));
 			Assert.True(dal.ExistsByCompanyId(2, true));
+			Assert.False(dal.ExistsByCompanyId(2, false));
 
 			InTransaction(session => session.Get<Coupon>(live.Id).IsDeleted = true);
 			Assert.Empty(dal.GetByCompanyIdAsArray(1, false));

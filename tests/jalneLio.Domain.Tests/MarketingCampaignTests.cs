@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
+using System.Threading;
 
 using jalneLio.Domain.BO.MarketingCampaign;
 using jalneLio.Domain.DAL;
+using jalneLio.Domain.DALV2;
 
 using Xunit;
 
@@ -62,6 +64,22 @@ namespace jalneLio.Domain.Tests
 			Assert.Equal(added.Id, refreshed.Id);
 			Assert.Null(DALs.ByCompany.Action[2].TryGetById(added.Id));
 			Assert.Same(untouched, DALs.ByCompany.Action[2].GetByCompanyIdAsArray(2).Single());
+		}
+
+		[Fact]
+		public void ResetKeepsReadersOutWhileAWriterHoldsTheCompany()
+		{
+			var manager = new ConsistencyByCompanyIdManager<MarketingCampaignAction, CachedMarketingCampaignAction>(true);
+			var writer = manager.GetWriteLock(1);
+			manager.Reset(1);
+			manager.ResetAll();
+
+			var reader = new Thread(() => manager.GetReadLock(1).Dispose());
+			reader.Start();
+			Assert.False(reader.Join(300));
+			writer.Dispose();
+			Assert.True(reader.Join(5000));
+			Assert.True(manager.IsUpdateRequired(1));
 		}
 	}
 }

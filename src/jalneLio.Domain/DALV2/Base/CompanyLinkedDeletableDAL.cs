@@ -40,7 +40,7 @@ namespace jalneLio.Domain.DALV2
 		{
 			using (EnterReadMode())
 			{
-				return getDeleted ? GetEnumerableByCompanyId( companyId, true ).Any() : EntitiesByCompanyId.TryGetValue( companyId, out var ids ) && ids.Count > 0;
+				return getDeleted ? EntitiesByCompanyId.TryGetValue( companyId, out var ids ) && ids.Count > 0 : GetEnumerableByCompanyId( companyId, false ).Any();
 			}
 		}
 

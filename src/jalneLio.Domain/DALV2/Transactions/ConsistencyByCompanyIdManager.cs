@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 
 using jalneLio.Common;
@@ -28,13 +29,14 @@ namespace jalneLio.Domain.DALV2
 
 			private List<Guid> EntitiesToUpdate { get; set; } = new List<Guid>();
 
-			public ReaderWriterLockSlim InnerLock { get; } = new ReaderWriterLockSlim();
+			public ReaderWriterLockSlim InnerLock { get; }
 
 			public bool NeedFullUpdate { get; set; } = true;
 
-			public UpdatesContext( short key )
+			public UpdatesContext( short key, ReaderWriterLockSlim innerLock = null )
 			{
 				Key = key;
+				InnerLock = innerLock ?? new ReaderWriterLockSlim();
 			}
 
 			public void Add(List<Guid> entitiesToUpdate )
@@ -171,7 +173,8 @@ namespace jalneLio.Domain.DALV2
 		{
 			using (LockObj.GetWriteLock())
 			{
-				contexts.Clear();
+				foreach (var pair in contexts.ToList())
+					contexts[pair.Key] = new UpdatesContext( pair.Key, pair.Value.InnerLock );
 			}
 		}
 
@@ -179,7 +182,7 @@ namespace jalneLio.Domain.DALV2
 		{
 			using (LockObj.GetWriteLock())
 			{
-				contexts[key] = new UpdatesContext( key );
+				contexts[key] = new UpdatesContext( key, contexts.TryGetValue( key, out var context ) ? context.InnerLock : null );
 			}
 		}
 
