@@ -73,8 +73,8 @@ namespace jalneLio.Domain.DALV2
 		/// <returns>Id сети или null, если сеть не найдена</returns>
 		public Guid? TryGetNetworkId(short companyId)
 		{
-			var networkId = DAL.Network.TryGetByCompanyId(companyId);
-			return networkId?.Id;
+			var network = DAL.Network.TryGetByCompanyId(companyId);
+			return network?.Id;
 		}
 
 		public Guid GetOrganizationOrNetworkIdByCompanyId(short companyId)

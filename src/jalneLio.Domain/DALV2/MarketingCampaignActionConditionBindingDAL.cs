@@ -159,8 +159,8 @@ namespace jalneLio.Domain.DALV2
 			IEnumerable<System.Guid> mcIds,
 			System.Func<CachedMarketingCampaignAction, bool> actionFilter = null)
 		{
-			var bindings = GetAllIdsByMarketingCampaignIds(mcIds);
-			return DALs.ByCompany.Action[companyId].GetAllByBindingIds(bindings, actionFilter);
+			var bindingIds = GetAllIdsByMarketingCampaignIds(mcIds);
+			return DALs.ByCompany.Action[companyId].GetAllByBindingIds(bindingIds, actionFilter);
 		}
 
 		public Dictionary<System.Guid, CachedMarketingCampaignActionCondition[]> GetConditionsByMarketingCampaigns(
@@ -168,8 +168,8 @@ namespace jalneLio.Domain.DALV2
 			IEnumerable<System.Guid> mcIds,
 			System.Func<CachedMarketingCampaignActionCondition, bool> conditionFilter = null)
 		{
-			var bindings = GetAllIdsByMarketingCampaignIds(mcIds);
-			return DALs.ByCompany.Condition[companyId].GetAllByBindingIds(bindings, conditionFilter);
+			var bindingIds = GetAllIdsByMarketingCampaignIds(mcIds);
+			return DALs.ByCompany.Condition[companyId].GetAllByBindingIds(bindingIds, conditionFilter);
 		}
 	}
 }

@@ -33,8 +33,7 @@ namespace jalneLio.Domain.DALV2
         {
             using (EnterReadMode())
             {
-                IEnumerable<CachedMarketingCampaignActionCondition> result = GetAllByBindingIdAsEnumerable(key);
-                return result.ToHashSetOrEmpty();
+                return GetAllByBindingIdAsEnumerable(key).ToHashSetOrEmpty();
             }
         }
 
@@ -42,8 +41,7 @@ namespace jalneLio.Domain.DALV2
         {
             using (EnterReadMode())
             {
-                IEnumerable<CachedMarketingCampaignActionCondition> result = GetAllByBindingIdAsEnumerable(key);
-                return result.Where(filter).ToHashSetOrEmpty();
+                return GetAllByBindingIdAsEnumerable(key).Where(filter).ToHashSetOrEmpty();
             }
         }
 

@@ -13,8 +13,8 @@ namespace jalneLio.Domain.Data.Guests
          IsIncorrect = false;
       }
 
-      public ImportBalanceInfoWrapper(SpecificLoginInfo specificLoginInfo, decimal? balance, decimal? delta, string sourceRaw, string phone)
-         : this(new ImportBalanceInfo(specificLoginInfo, balance, delta, phone), sourceRaw)
+      public ImportBalanceInfoWrapper(SpecificLoginInfo specificLoginInfo, decimal? balance, decimal? delta, string sourceRow, string phone)
+         : this(new ImportBalanceInfo(specificLoginInfo, balance, delta, phone), sourceRow)
       {
       }
 

@@ -13,7 +13,7 @@ namespace jalneLio.Domain.Data.Guests
          RowNumber = rowNumber;
       }
 
-      public JalneLioImportGuestInfoWrapper(string errowMessage, string sourceRow, long rowNumber) : base(errowMessage, sourceRow, rowNumber)
+      public JalneLioImportGuestInfoWrapper(string errorMessage, string sourceRow, long rowNumber) : base(errorMessage, sourceRow, rowNumber)
       {
       }
    }
